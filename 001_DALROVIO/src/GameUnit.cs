@@ -263,7 +263,7 @@ namespace DALROVIO
             Color c = Color.White;
             // Player units are always drawn. Others are drawn, tinted red, only on tiles flagged
             // kVisCounts.
-            if (Faction == Faction.kPlayer)
+            if (Faction == Faction.kLocalUser)
             {
                 bDraw = true;
             }
@@ -529,7 +529,7 @@ namespace DALROVIO
         /// </summary>
         virtual protected void ExitTile(int oldTilePosX, int oldTilePosY)
         {
-            if (this.Faction == Faction.kPlayer)
+            if (this.Faction == Faction.kLocalUser)
             {
                 List<TileMap.TileCoord> testTiles = TileMap.WorldMap.GetTilesWithinRange(oldTilePosX, oldTilePosY, ViewRange);
                 foreach (var tile in testTiles)
@@ -544,7 +544,7 @@ namespace DALROVIO
         /// </summary>
         virtual protected void EnterTile(int newTilePosX, int newTilePosY)
         {
-            if (this.Faction == Faction.kPlayer)
+            if (this.Faction == Faction.kLocalUser)
             {
                 List<TileMap.TileCoord> testTiles = TileMap.WorldMap.GetTilesWithinRange(newTilePosX, newTilePosY, ViewRange);
                 foreach (var tile in testTiles)
