@@ -454,8 +454,8 @@ namespace Ski
             m_restartMenu.FocusLost();
 
             m_distanceTravled = 0.0f;
-            ObjectSpawner.Reset();
             Obstacle.Reset();
+            ObjectSpawner.Reset();
 
             m_player = new Player();
             // The handler is attached per Player instance, so every new Player must subscribe
