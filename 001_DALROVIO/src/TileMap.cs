@@ -59,8 +59,8 @@ namespace DALROVIO
         public TileMap(int[] data, int tilesize, int mapWidth, int mapHeight)
         {
             this.m_tileSize = tilesize;
-            this.m_mapHeight = mapWidth;
-            this.m_mapWidth = mapHeight;
+            this.m_mapHeight = mapHeight;
+            this.m_mapWidth = mapWidth;
             this.m_tileData = data;
             // One flag word per tile, all starting at zero: unexplored and unseen.
             this.m_tileFlags = new TileFlags[data.Length];
