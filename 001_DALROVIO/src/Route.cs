@@ -112,19 +112,22 @@ namespace DALROVIO
 
                 TileNode pathTileTrg = nodePath.First();
                 Vector2 vecTrgPos = new Vector2(pathTileTrg.X * map.TileSize + collisionRadius, pathTileTrg.Y * map.TileSize + collisionRadius);
+                TileNode lastClear = pathTileTrg;
                 // Each node is kept as the anchor until a sweep from the anchor to a later node
-                // collides. Then the anchor is emitted and that later node becomes the new anchor.
-                // The 1.5x radius keeps a margin from walls.
+                // collides. Then the anchor is emitted and the last node the sweep reached becomes
+                // the new anchor, or that later node when it is the anchor's next step, so every
+                // leg between waypoints is clear. The 1.5x radius keeps a margin from walls.
                 foreach (TileNode testPath in nodePath)
                 {
                     Vector2 vecTestPos = new Vector2(testPath.X * map.TileSize + collisionRadius, testPath.Y * map.TileSize + collisionRadius);
                     CollisionInfo ci = null;
-                    if (map.Collide(collisionRadius * 1.5f, vecTrgPos, vecTestPos, ref ci))
+                    if (testPath != pathTileTrg && map.Collide(collisionRadius * 1.5f, vecTrgPos, vecTestPos, ref ci))
                     {
                         this.m_nodePath.Add(pathTileTrg);
-                        pathTileTrg = testPath;
-                        vecTrgPos = vecTestPos;
+                        pathTileTrg = lastClear != pathTileTrg ? lastClear : testPath;
+                        vecTrgPos = new Vector2(pathTileTrg.X * map.TileSize + collisionRadius, pathTileTrg.Y * map.TileSize + collisionRadius);
                     }
+                    lastClear = testPath;
                 }
 
                 // The anchor still pending at the end is the source-side end of the path.
