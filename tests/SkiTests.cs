@@ -293,6 +293,24 @@ namespace Ski.Tests
         }
 
         [Fact]
+        public void SpriteColumnFollowsTheHeadingAndHoldsNearItsThreshold()
+        {
+            MainGameMode game = StartRun();
+            FieldInfo column = typeof(Player).GetField("m_drawX", BindingFlags.NonPublic | BindingFlags.Instance);
+            float[] tilts = { 0.3f, 0.15f, 0.11f, 0.09f, 0.04f, 0.02f, -0.3f };
+            int[] columns = { 192, 128, 128, 64, 64, 0, 192 };
+
+            // The heading follows the tilt down to it; a column is kept a little below the
+            // heading that enters it.
+            for (int i = 0; i < tilts.Length; i++)
+            {
+                Accelerometer.SetReading(new Vector3(tilts[i], 0, 0));
+                Ski(game, 5);
+                Assert.Equal(columns[i], column.GetValue(Player.Global));
+            }
+        }
+
+        [Fact]
         public void TreesSkiersAndDeerEndTheRun()
         {
             Func<float, Obstacle>[] obstacles = new Func<float, Obstacle>[]
