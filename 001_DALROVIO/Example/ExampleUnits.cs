@@ -7,10 +7,11 @@ using DALROVIO.GameUnitInterface;
 namespace DALROVIO.Example
 {
     /// <summary>
-    /// A unit of the example. Its texture holds seven 32x32 frames (idle, two of movement, two of
-    /// attack, two of dying) in a row, and a row for each of four headings.
+    /// A unit of the example; a click selects it, whatever its side. Its texture holds seven 32x32
+    /// frames (idle, two of movement, two of attack, two of dying) in a row, and a row for each of
+    /// four headings.
     /// </summary>
-    public class ExampleUnit : GameUnit
+    public class ExampleUnit : GameUnit, IUnitSelectable
     {
         public static Texture2D s_texture;
 
@@ -46,9 +47,9 @@ namespace DALROVIO.Example
     }
 
     /// <summary>
-    /// The player's unit: it can be selected and offers the orders.
+    /// The player's unit: it offers the orders.
     /// </summary>
-    public class Soldier : ExampleUnit, IUnitSelectable, MenuSource
+    public class Soldier : ExampleUnit, MenuSource
     {
         public static List<MenuItem> s_orders = new List<MenuItem>();
 
