@@ -79,7 +79,7 @@ namespace DALROVIO.Example
         {
             m_spriteBatch = new SpriteBatch(GraphicsDevice);
             PrimDraw.Init(GraphicsDevice, Content.Load<SpriteFont>("DefaultFont"));
-            Camera.SetCameraHalfScreen(new Vector2(400, 300));
+            Camera.SetCameraHalfScreen(new Vector2(GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height) / 2);
             m_camera = new Camera();
 
             // Stored id 1 is the floor (palette cell 0), 2 a wall (cell 1).
@@ -121,7 +121,7 @@ namespace DALROVIO.Example
             Menu.DefaultMenuLayer.AddDefaultItem(more);
             OrderItem back = new OrderItem("Back", MenuItem.ExecutionParam.kInstant, 3, 0);
             back.OnInstant = () => Menu.PopMenuLayer(m_page);
-            back.AnchorPos = new Vector2(Menu.SAFEBORDERX, 600 - Menu.SAFEBORDERY - back.Height);
+            back.AnchorPos = new Vector2(Menu.SAFEBORDERX, Camera.HalfScreen.Y * 2 - Menu.SAFEBORDERY - back.Height);
             m_page.Items.Add(back);
 
             // A UI flow with one button, tapped through the touch-screen stand-in.
