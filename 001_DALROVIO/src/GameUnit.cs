@@ -281,8 +281,9 @@ namespace DALROVIO
                 Rectangle rect = new Rectangle((int)screenPos.X, (int)screenPos.Y, m_spriteWidth, m_spriteHeight);
                 float sort = 0.0f;
                 // Maps the foot Y (screen Y plus root offset) from -view.Height..view.Height onto
-                // 0..1 layer depth. With height 600 and foot at 300: (300 + 600) / 1200 = 0.75.
-                sort = ((float)(screenPos.Y + m_rootOffset.Y + view.Height)) / (2.0f * view.Height);
+                // 1..0 layer depth, so a lower unit sorts in front. With height 600 and foot at
+                // 300: (600 - 300) / 1200 = 0.25.
+                sort = ((float)(view.Height - screenPos.Y - m_rootOffset.Y)) / (2.0f * view.Height);
                 if (SelectionManager.IsSelected(this) && !IsDead())
                 {
                     var soldierScreenPosition= cam.ConvertFromWorldToScreen(Position);
