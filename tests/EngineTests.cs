@@ -581,6 +581,10 @@ namespace DALROVIO.Tests
             GameUnit.UpdateAllUnits(FRAME);
             Assert.Equal(new GameUnit[] { second }, SelectionManager.SelectedUnits);
             Assert.Equal(new GameUnit[] { second }, SelectionManager.SavedSelection[0]);
+
+            // Saving a group's only unit into that group keeps the group.
+            SelectionManager.SaveCurrentSelectionToIndex(0);
+            Assert.Equal(new GameUnit[] { second }, SelectionManager.SavedSelection[0]);
         }
 
         [Fact]

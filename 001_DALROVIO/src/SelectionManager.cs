@@ -252,8 +252,12 @@ namespace DALROVIO
             var savedUnits = m_savedSelection[index];
             foreach (GameUnit u in m_selectedUnits)
             {
-                RemoveFromSavedSelection(u);
-                savedUnits.Add(u);
+                // A unit already in the group stays, so the group is never emptied and dropped.
+                if (!savedUnits.Contains(u))
+                {
+                    RemoveFromSavedSelection(u);
+                    savedUnits.Add(u);
+                }
             }
         }
         static public void SaveCurrentSelectionToNew()
