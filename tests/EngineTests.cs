@@ -286,6 +286,12 @@ namespace DALROVIO.Tests
             map.RemoveFlagAtTile(4, 2, TileMap.TileFlags.kExplored);
             Assert.False(map.HasFlagAt(4, 2, TileMap.TileFlags.kExplored));
 
+            // Just past the right or bottom edge is off the map: no flag wraps to the next row.
+            map.AddFlagAtTile(5, 0, TileMap.TileFlags.kExplored);
+            map.AddVisCountAtTile(0, 3);
+            Assert.False(map.HasFlagAt(0, 1, TileMap.TileFlags.kExplored));
+            Assert.False(map.HasFlagAt(5, 0, TileMap.TileFlags.kExplored));
+
             // The visibility count sits beside the explored bit, which it leaves alone.
             map.AddFlagAtTile(1, 1, TileMap.TileFlags.kExplored);
             map.AddVisCountAtTile(1, 1);

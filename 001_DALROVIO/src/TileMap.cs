@@ -304,9 +304,8 @@ namespace DALROVIO
 
         public TileFlags ReadTileFlag(int x, int y)
         {
-            // Only y is checked against the array length before indexing.
             int index = y * this.m_mapWidth + x;
-            if (y >= 0 && y < this.m_tileFlags.Length)
+            if (x >= 0 && x < this.m_mapWidth && y >= 0 && y < this.m_mapHeight)
             {
                 return this.m_tileFlags[index];
             }
@@ -317,7 +316,7 @@ namespace DALROVIO
         public void AddFlagAtTile(int x, int y, TileFlags flag)
         {
             int index = y * this.m_mapWidth + x;
-            if (y >= 0 && y < this.m_tileFlags.Length)
+            if (x >= 0 && x < this.m_mapWidth && y >= 0 && y < this.m_mapHeight)
             {
                 this.m_tileFlags[index] = this.m_tileFlags[index] | flag;
             }
@@ -326,7 +325,7 @@ namespace DALROVIO
         public void RemoveFlagAtTile(int x, int y, TileFlags flag)
         {
             int index = y * this.m_mapWidth + x;
-            if (y >= 0 && y < this.m_tileFlags.Length)
+            if (x >= 0 && x < this.m_mapWidth && y >= 0 && y < this.m_mapHeight)
             {
                 this.m_tileFlags[index] &= ~flag;
             }
@@ -335,7 +334,7 @@ namespace DALROVIO
         public bool HasFlagAt(int x, int y, TileFlags flag)
         {
             int index = y * this.m_mapWidth + x;
-            return y >= 0 && y < this.m_tileFlags.Length && ((this.m_tileFlags[index] & flag) != TileFlags.kNone);
+            return x >= 0 && x < this.m_mapWidth && y >= 0 && y < this.m_mapHeight && ((this.m_tileFlags[index] & flag) != TileFlags.kNone);
         }
 
         /// <summary>
@@ -346,7 +345,7 @@ namespace DALROVIO
         public void AddVisCountAtTile(int x, int y)
         {
             int index = y * this.m_mapWidth + x;
-            if (y >= 0 && y < this.m_tileFlags.Length)
+            if (x >= 0 && x < this.m_mapWidth && y >= 0 && y < this.m_mapHeight)
             {
                 this.m_tileFlags[index] += 1;
             }
@@ -355,7 +354,7 @@ namespace DALROVIO
         public void DecVisCountAtTile(int x, int y)
         {
             int index = y * this.m_mapWidth + x;
-            if (y >= 0 && y < this.m_tileFlags.Length)
+            if (x >= 0 && x < this.m_mapWidth && y >= 0 && y < this.m_mapHeight)
             {
                 this.m_tileFlags[index] -= 1;
             }
