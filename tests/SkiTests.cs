@@ -564,6 +564,9 @@ namespace Ski.Tests
             TouchPanel.SetFinger(new Vector2(41, 660));
             box.Update(DT, false);
             Assert.Equal(1, fired);
+            // Held, it does not fire again.
+            box.Update(DT, false);
+            Assert.Equal(1, fired);
 
             box.FocusGained();
             box.Update(DT, false);

@@ -19,8 +19,9 @@ namespace Ski
     }
 
     /// <summary>
-    /// A tappable box. It only fires after the finger has been lifted at least once since creation
-    /// or the last focus change, so the tap that opened the menu cannot also activate an item.
+    /// A tappable box. It only fires after the finger has been lifted at least once since creation,
+    /// the last focus change or its last firing, so the tap that opened the menu cannot also
+    /// activate an item, and a held finger fires it once.
     /// </summary>
     public class MenuTestBox : MenuUI
     {
@@ -55,6 +56,7 @@ namespace Ski
                     {
                         if (MenuActivated != null)
                         {
+                            m_initialRelease = false;
                             MenuActivated(this);
                             // The return only happens when a handler exists. With no subscribers
                             // the tap is silently dropped.
