@@ -445,14 +445,16 @@ namespace Ski.Tests
                 Assert.Equal("Alice", reader.ReadLine());
             }
 
+            // The stored name saves the new best at once and brings up the player's page.
             Tap(game, PLAY);
             Ski(game, 60);
             HitTree(game);
-            Tap(game, INSTRUCTIONS);
-            Assert.Equal(1, ConsoleLines("Enter your name"));
             Score saved = Assert.Single(ShownScores());
             Assert.Equal("Alice", saved.UserName);
             Assert.Equal(Main.HighScore, saved.Points);
+            Tap(game, INSTRUCTIONS);
+            Assert.Equal(1, ConsoleLines("Enter your name"));
+            Assert.Equal(saved.Points, Assert.Single(ShownScores()).Points);
         }
 
         [Fact]

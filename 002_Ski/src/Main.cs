@@ -94,7 +94,9 @@ namespace Ski
             }
 
             s_scoreState = "Score Saved.";
-            HighScoreUser();
+            // Straight to the player's page: HighScoreUser waits on a shown table, and the save
+            // may have cleared it.
+            MClient.GetRank( LeaderBoardKey, m_MGD_UserName, LeaderboardScope.Overall, UserRank );
         }
 
         static void OverallScoresRetrieved( Response<LeaderboardScores> r )
