@@ -256,6 +256,12 @@ namespace Ski
         /// <param name="r"></param>
         static void UserRank( Response<int> r )
         {
+            if( r.Success == false )
+            {
+                s_scoreState = "Error: Connection problem.";
+                return;
+            }
+
             Int32 userRank = ( r.Data - 1 ) / RecPerPage + 1;
             MClient.GetLeaderboard( LeaderBoardKey, LeaderboardScope.Overall, userRank, RecPerPage, rr => OverallScoresRetrieved( rr ) );
         }
