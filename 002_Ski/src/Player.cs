@@ -253,7 +253,7 @@ namespace Ski
         }
         public void Resume()
         {
-            if (IsDemoMode())
+            if (!IsDemoMode())
             {
                 if (m_sound != null)
                 {
