@@ -41,7 +41,7 @@ namespace DALROVIO
 
         public void Update(GameTime gameTime)
         {
-            m_currentFrameTime += gameTime.ElapsedGameTime.Milliseconds;
+            m_currentFrameTime += (int)gameTime.ElapsedGameTime.TotalMilliseconds;
             // Strict comparison, so a frame lasts slightly over frameRate ms. A large time step
             // can advance several frames in one call.
             while (m_currentFrameTime > m_frameRate)

@@ -311,7 +311,7 @@ namespace DALROVIO
         /// </summary>
         private void DrawHealthBar(SpriteBatch spriteBatch, Camera cam, GameTime gameTime)
         {
-            m_healthDisplayTimer -= gameTime.ElapsedGameTime.Milliseconds;
+            m_healthDisplayTimer -= (int)gameTime.ElapsedGameTime.TotalMilliseconds;
             m_healthDisplayTimer = m_healthDisplayTimer < 0 ? 0 : m_healthDisplayTimer;
 
             bool bDraw = SelectionManager.IsSelected(this) && !IsDead();

@@ -84,7 +84,7 @@ namespace DALROVIO
             if (s_transition > 0)
             {
                 // Four units per second, so a page slide takes about 250 ms.
-                s_transition -= 4 * ((float)gt.ElapsedGameTime.Milliseconds) / 1000;
+                s_transition -= 4 * ((float)gt.ElapsedGameTime.TotalMilliseconds) / 1000;
                 if (s_transition <= 0)
                 {
                     s_transition = 0;
@@ -92,7 +92,7 @@ namespace DALROVIO
             }
             else if (s_transition < 0)
             {
-                s_transition += 4 * ((float)gt.ElapsedGameTime.Milliseconds) / 1000;
+                s_transition += 4 * ((float)gt.ElapsedGameTime.TotalMilliseconds) / 1000;
                 if (s_transition >= 0)
                 {
                     s_transition = 0;
