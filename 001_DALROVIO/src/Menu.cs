@@ -217,6 +217,8 @@ namespace DALROVIO
         {
             s_menuStack.Add(menuLayer);
             s_transition = 1;
+            // A push ends any pop slide, so the popped layer is no longer the outgoing page.
+            s_PoppedLayer = null;
         }
 
         /// <summary>
