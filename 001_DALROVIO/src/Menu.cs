@@ -128,7 +128,7 @@ namespace DALROVIO
                     originalPos.Y = verticalOffset * item.Height;
                     item.OffsetPos = originalPos;
 
-                    item.Draw(MenuTexture, spriteBatch, item == CurrentLayer.CurrentItem, camera);
+                    item.Draw(MenuTexture, spriteBatch, item == lastLayer.CurrentItem, camera);
                 }
             }
         }
