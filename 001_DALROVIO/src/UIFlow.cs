@@ -170,8 +170,8 @@ namespace DALROVIO
                         Vector2 vPos = tc[0].Position;
                         if (vPos.X > m_rect.X && vPos.X < m_rect.X + m_rect.Width && vPos.Y > m_rect.Y && vPos.Y < m_rect.Y + m_rect.Height)
                         {
-                            // Returns after firing; m_initialRelease stays set, so a held touch
-                            // fires again every frame.
+                            // Fires once; a held touch must lift before the box fires again.
+                            m_initialRelease = false;
                             if (MenuActivated != null)
                                 MenuActivated(this);
                             return;
