@@ -67,7 +67,10 @@ namespace DALROVIO
 			if(progress<=0)
 				return;
 			else if(progress>=1)
+			{
 				DrawRectangle(batch,width,color, rect);
+				return;
+			}
 			
 			if(progress>0.25f)
 			{
