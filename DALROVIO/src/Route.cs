@@ -94,8 +94,8 @@ namespace DALROVIO
             List<TileNode> openNodes = new List<TileNode>();
             List<TileNode> closedNodes = new List<TileNode>();
             TileNode root = new TileNode(this.m_srcX, this.m_srcY, null, 0);
-            closedNodes.Add(root);
-            TileNode foundNode = this.ComputeNode(map, collisionRadius, root, closedNodes, openNodes);
+            openNodes.Add(root);
+            TileNode foundNode = this.ComputeNode(map, collisionRadius, root, openNodes, closedNodes);
 
             List<TileNode> nodePath = new List<TileNode>();
             // Walking parent links from the found node puts the target first and the source last.
