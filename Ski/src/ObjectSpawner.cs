@@ -199,7 +199,7 @@ namespace Ski
 
                 if (SpawnBlock.CanSpawn(typeof(Tree), xPos, 0))
                 {
-                    Tree sptree = new Tree((int)xPos, yPos);
+                    new Tree(xPos, yPos);
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace Ski
 
                         if (SpawnBlock.CanSpawn(typeof(Ice), s_spawnX + randomX, 0))
                         {
-                            Ice sptree = new Ice(s_spawnX + randomX, yPos);
+                            new Ice(s_spawnX + randomX, yPos);
                         }
                     }
                 }
@@ -307,7 +307,7 @@ namespace Ski
                 {
                     // Deer start off-screen on the side they move away from: x 0 to -119 when
                     // moving right, or 800 to 919 when moving left.
-                    Deer spdeer = new Deer(right ? -xPos : 800+xPos, yPos, right);
+                    new Deer(right ? -xPos : 800+xPos, yPos, right);
                 }
             }
         }
@@ -345,7 +345,7 @@ namespace Ski
 
                 if (SpawnBlock.CanSpawn(typeof(Skier), xPos, 0))
                 {
-                    Skier spskier = new Skier((int)xPos, yPos);
+                    new Skier(xPos, yPos);
                 }
             }
         }
