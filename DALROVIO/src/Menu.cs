@@ -155,7 +155,7 @@ namespace DALROVIO
                         }
                         // Every item under the touch is processed, so overlapping items could all
                         // fire.
-                        bSomethingWasClicked = true;;
+                        bSomethingWasClicked = true;
                     }
                 }
             }

@@ -355,13 +355,11 @@ namespace Ski
 
 
             Vector2 ScreenDimentions = new Vector2();
-            Viewport ViewPort = GraphicsDevice.Viewport;
-            ScreenDimentions.X = ViewPort.Width / 2;
+            ScreenDimentions.X = GraphicsDevice.Viewport.Width / 2;
             ScreenDimentions.Y = GraphicsDevice.Viewport.Height / 2;
             Camera.SetCameraHalfScreen(ScreenDimentions);
 
-            GameMode MainGame = new MainGameMode(); ;
-            GameMode.SetCurrentGameMod(MainGame);
+            GameMode.SetCurrentGameMod(new MainGameMode());
 
             // Banner is 80 pixels high and as wide as the screen. For a list of the supported sizes and the ad control size, see http://go.microsoft.com/fwlink/?LinkId=206974.
             if (Guide.IsTrialMode == true) 
@@ -376,8 +374,6 @@ namespace Ski
 
             base.Initialize();
 
-            String userName;
-
             using( IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication() )
             {
                 if( userStore.FileExists( "userName" ) )
@@ -386,8 +382,7 @@ namespace Ski
                     {
                         using( var sr = new System.IO.StreamReader( stream ) )
                         {
-                            userName = sr.ReadLine();
-                            m_MGD_UserName = userName;
+                            m_MGD_UserName = sr.ReadLine();
                         }
                     }
                 }
