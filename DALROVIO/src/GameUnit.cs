@@ -279,17 +279,16 @@ namespace DALROVIO
             {               
                 Vector2 screenPos = cam.ConvertFromWorldToScreen(Position) - m_rootOffset;
                 Rectangle rect = new Rectangle((int)screenPos.X, (int)screenPos.Y, m_spriteWidth, m_spriteHeight);
-                float sort = 0.0f;
                 // Maps the foot Y (screen Y plus root offset) from -view.Height..view.Height onto
                 // 1..0 layer depth, so a lower unit sorts in front. With height 600 and foot at
                 // 300: (600 - 300) / 1200 = 0.25.
-                sort = ((float)(view.Height - screenPos.Y - m_rootOffset.Y)) / (2.0f * view.Height);
+                float sort = (view.Height - screenPos.Y - m_rootOffset.Y) / (2.0f * view.Height);
                 if (SelectionManager.IsSelected(this) && !IsDead())
                 {
-                    var soldierScreenPosition= cam.ConvertFromWorldToScreen(Position);
+                    var unitScreenPosition= cam.ConvertFromWorldToScreen(Position);
                     Rectangle selectionRect = new Rectangle(
-                        (int) soldierScreenPosition.X - (int)CollisionRadius, 
-                        (int) soldierScreenPosition.Y - (int)CollisionRadius,
+                        (int) unitScreenPosition.X - (int)CollisionRadius, 
+                        (int) unitScreenPosition.Y - (int)CollisionRadius,
                         (int)CollisionRadius * 2,
                         (int)CollisionRadius * 2);
 
