@@ -112,15 +112,15 @@ namespace Ski
             m_highScoreMenu.AddMenuItem(highScoreBackButton);
             // The previous, Find Me and next buttons share one row above Back and must not
             // overlap: 40 to 115, 150 to 350, and 375 to 450.
-            MenuTestBox highScoreBackButtonPrev = new MenuTestBox("<-", new Rectangle(40, 535, 75, 75));
-            highScoreBackButtonPrev.MenuActivated += new MenuTestBox.MenuActivatedHandler(highScorebackButtonPrev_MenuActivated);
-            m_highScoreMenu.AddMenuItem(highScoreBackButtonPrev);
-            MenuTestBox highScoreBackButtonNext = new MenuTestBox("->", new Rectangle(375, 535, 75, 75));
-            highScoreBackButtonNext.MenuActivated += new MenuTestBox.MenuActivatedHandler(highScorebackButtonNext_MenuActivated);
-            m_highScoreMenu.AddMenuItem(highScoreBackButtonNext);
-            MenuTestBox highScoreBackButtonFindMe = new MenuTestBox("Find Me", new Rectangle(150, 535, 200, 75));
-            highScoreBackButtonFindMe.MenuActivated += new MenuTestBox.MenuActivatedHandler(highScorebackButtonFindMe_MenuActivated);
-            m_highScoreMenu.AddMenuItem(highScoreBackButtonFindMe);
+            MenuTestBox highScorePrevButton = new MenuTestBox("<-", new Rectangle(40, 535, 75, 75));
+            highScorePrevButton.MenuActivated += new MenuTestBox.MenuActivatedHandler(highScorePrevButton_MenuActivated);
+            m_highScoreMenu.AddMenuItem(highScorePrevButton);
+            MenuTestBox highScoreNextButton = new MenuTestBox("->", new Rectangle(375, 535, 75, 75));
+            highScoreNextButton.MenuActivated += new MenuTestBox.MenuActivatedHandler(highScoreNextButton_MenuActivated);
+            m_highScoreMenu.AddMenuItem(highScoreNextButton);
+            MenuTestBox highScoreFindMeButton = new MenuTestBox("Find Me", new Rectangle(150, 535, 200, 75));
+            highScoreFindMeButton.MenuActivated += new MenuTestBox.MenuActivatedHandler(highScoreFindMeButton_MenuActivated);
+            m_highScoreMenu.AddMenuItem(highScoreFindMeButton);
         }
 
         public override void Resume()
@@ -379,17 +379,17 @@ namespace Ski
             m_highScoreMenu.FocusLost();
         }
 
-        void highScorebackButtonPrev_MenuActivated( MenuTestBox sender )
+        void highScorePrevButton_MenuActivated( MenuTestBox sender )
         {
             Main.HighScorePrev();
         }
 
-        void highScorebackButtonNext_MenuActivated( MenuTestBox sender )
+        void highScoreNextButton_MenuActivated( MenuTestBox sender )
         {
             Main.HighScoreNext();
         }
 
-        void highScorebackButtonFindMe_MenuActivated( MenuTestBox sender )
+        void highScoreFindMeButton_MenuActivated( MenuTestBox sender )
         {
             Main.HighScoreUser();
         }
